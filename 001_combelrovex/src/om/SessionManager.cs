@@ -75,7 +75,11 @@ namespace com.belrovex.om
 			string newSessionID = null;
 			ObjectID id = om.createObject(sessionType);
 			if (id != null)
+			{
                 newSessionID = id.ID;
+				// Stamped at once, so a session that is never read still times out.
+				((Props)om.getObject(id)).setProperty("timestamp", DateTime.Now);
+			}
 			
 			if (id != null)
 				println("Created new session: " + newSessionID);
