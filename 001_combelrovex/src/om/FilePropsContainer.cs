@@ -41,7 +41,6 @@ namespace com.belrovex.om
 		
 		public FilePropsContainer(string rootdir) : this(new FileInfo(rootdir))
 		{
-			InitBlock();
 		}
 		
 		public FilePropsContainer(FileInfo rootfile)

@@ -18,5 +18,21 @@ namespace com.belrovex.util
 				bytes[i] = (byte) s[i];
 			return bytes;
 		}
+
+		/// <summary>
+		/// The same array seen as byte[], not a copy, so writes through either reach both.
+		/// </summary>
+		public static byte[] ToByteArray(sbyte[] s)
+		{
+			return (byte[]) (object) s;
+		}
+
+		/// <summary>
+		/// The same array seen as sbyte[], not a copy.
+		/// </summary>
+		public static sbyte[] ToSByteArray(byte[] b)
+		{
+			return (sbyte[]) (object) b;
+		}
 	}
 }
