@@ -947,7 +947,7 @@ namespace com.belrovex.httpd
                 Props p = sessionManager.getSessionProps(session_id);
                 if (p != null)
                 {
-                    System.String cookieData = cookieName + session_id;
+                    System.String cookieData = cookieName + "=" + session_id;
                     if (p.hasProperty("expires"))
                     {
                         cookieData = cookieData + "; expires=" + p.getString("expires");
@@ -1115,7 +1115,7 @@ namespace com.belrovex.httpd
                             }
                             if (pos != - 1)
                             {
-                                buffer = buffer.Substring(0, (pos) - (0));
+                                buffer = buffer.Substring(0, pos + (crlf ? 4 : 2));
                             }
                         }
                     }

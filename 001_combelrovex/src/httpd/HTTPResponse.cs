@@ -1,7 +1,6 @@
 namespace com.belrovex.httpd
 {
 	using System;
-	using NullArgumentException = com.belrovex.props.NullArgumentException;
 	using Props = com.belrovex.props.Props;
 	using SystemReporter = com.belrovex.util.SystemReporter;
 
