@@ -202,7 +202,7 @@ namespace com.belrovex.email
 			}
 			else if (returnCommand.Equals("mail"))
 			{
-				return parseMail(commandLine.ToString());
+				return parseMail(command);
 			}
 			else if (returnCommand.Equals("noop"))
 			{
@@ -1083,7 +1083,7 @@ namespace com.belrovex.email
 		
 		public class FakeWriter:StreamWriter
 		{
-			public FakeWriter(ESMTPReceiver enclosingInstance):base(enclosingInstance.out_Renamed.BaseStream)
+			public FakeWriter(ESMTPReceiver enclosingInstance):base(Stream.Null)
 			{
 				InitBlock(enclosingInstance);
 			}
@@ -1126,7 +1126,7 @@ namespace com.belrovex.email
 				}
 				
 			}
-			internal FakeReader(ESMTPReceiver enclosingInstance):base(enclosingInstance.in_Renamed.BaseStream)
+			internal FakeReader(ESMTPReceiver enclosingInstance):base(Stream.Null)
 			{
 				InitBlock(enclosingInstance);
 			}

@@ -46,12 +46,17 @@ namespace com.belrovex.email {
 			println("Sending to "+host+":"+port+" every "+sleep+ "ms");
 		}
 		
-		public virtual void stop()
+		public override void stop()
 		{
 			unregister();
 			isRunning=false;
 			messageQueue=null;
 			emailerThread=null;
+			lock (vectorSync)
+			{
+				// Wakes Run if it is waiting, so it sees isRunning false and ends.
+				Monitor.PulseAll(vectorSync);
+			}
 		} //end method
 		
 		/// <summary>SendEmail interface implementation</summary>
@@ -212,14 +217,14 @@ namespace com.belrovex.email {
 										}
 										catch (ESMTPException ex)
 										{
-											// An ESMTPException of type 11 counts as handled, so
+											// An ESMTPException of type 11 (TO) or 7 (FROM) counts as handled, so
 											// the message is dropped rather than requeued.
 											if (ex.Type == 11)
 											{
 												success=true;
 												error("Message "+messageCount+" could not be sent because the recipient email address is invalid");
 											}
-											if (ex.Type == 11)
+											if (ex.Type == ESMTPException.FROM)
 											{
 												success=true;
 												error("Message "+messageCount+" could not be sent because the sender email address is invalid");
