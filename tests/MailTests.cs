@@ -1,0 +1,387 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using com.belrovex.email;
+using com.belrovex.nk;
+using com.belrovex.text;
+using com.belrovex.util;
+using Xunit;
+
+namespace Belrovex.Tests
+{
+	/// <summary>Answers its command with a fixed reply and logs the line it got.</summary>
+	class Answer : ICommandParser
+	{
+		string reply;
+		ArrayList log;
+		public Answer(string reply, ArrayList log) { this.reply = reply; this.log = log; }
+		public void addCommandParser(string command, ICommandParser parser) { }
+		public string parseCommand(string command) { log.Add(command); return reply; }
+	}
+
+	/// <summary>Logs each delivered message as "reverse-path forward-paths", a newline, and its data.</summary>
+	class LoggingReceiver : ESMTPReceiver
+	{
+		ArrayList log;
+		public LoggingReceiver(ArrayList log) { this.log = log; }
+		public override void deliverMessage()
+		{
+			log.Add(reversePath + " " + string.Join(",", (string[]) forwardPaths.ToArray(typeof(string))) + "\n" + data);
+		}
+	}
+
+	/// <summary>
+	/// Serves each accepted connection with a LoggingReceiver that also takes AUTH LOGIN for
+	/// mailer/secret through added parsers (AUTH listed in the EHLO reply).
+	/// </summary>
+	class MailServer : IDisposable
+	{
+		public ArrayList log = ArrayList.Synchronized(new ArrayList());
+		public int port;
+		TcpListener listener;
+
+		public MailServer() : this(IPAddress.Loopback, 0) { }
+
+		public MailServer(IPAddress address, int port)
+		{
+			listener = new TcpListener(address, port);
+			listener.Start();
+			this.port = ((IPEndPoint) listener.LocalEndpoint).Port;
+			new Thread(accept) { IsBackground = true }.Start();
+		}
+
+		void accept()
+		{
+			try
+			{
+				while (true)
+				{
+					Socket s = listener.AcceptSocket();
+					LoggingReceiver r = new LoggingReceiver(log);
+					r.addCommandParser("AUTH", new Answer("334 VXNlcm5hbWU6", log));
+					r.addCommandParser("bWFpbGVy", new Answer("334 UGFzc3dvcmQ6", log), false);
+					r.addCommandParser("c2VjcmV0", new Answer("235 Authenticated", log), false);
+					r.Socket = s;
+				}
+			}
+			catch (Exception)
+			{
+				// the listener was stopped
+			}
+		}
+
+		/// <summary>Waits until n messages have been delivered and returns them.</summary>
+		public string[] mail(int n)
+		{
+			ArrayList found = new ArrayList();
+			for (int i = 0; i < 100 && found.Count < n; i++)
+			{
+				Thread.Sleep(50);
+				found.Clear();
+				foreach (string entry in log.ToArray())
+					if (entry.StartsWith("<@"))
+						found.Add(entry);
+			}
+			Assert.Equal(n, found.Count);
+			return (string[]) found.ToArray(typeof(string));
+		}
+
+		public void Dispose()
+		{
+			listener.Stop();
+		}
+	}
+
+	/// <summary>The client side of a hand-written SMTP session.</summary>
+	class Session
+	{
+		Stream stream;
+		StreamReader reader;
+
+		public Session(TcpClient c)
+		{
+			c.ReceiveTimeout = 5000;
+			stream = c.GetStream();
+			reader = new StreamReader(stream, Encoding.ASCII);
+		}
+
+		public string reply()
+		{
+			string all = "", line;
+			while ((line = reader.ReadLine()) != null)
+			{
+				all += line;
+				if (line.Length < 4 || line[3] != '-')
+					break;
+				all += "\n";
+			}
+			return all;
+		}
+
+		public string send(string line)
+		{
+			byte[] bytes = Encoding.ASCII.GetBytes(line + "\r\n");
+			stream.Write(bytes, 0, bytes.Length);
+			return reply();
+		}
+	}
+
+	public class MailTests
+	{
+		static Message message(string from, string to, string subject, string body)
+		{
+			Message m = new Message();
+			m.setHeaderInfo("From", from);
+			if (to != null)
+				m.setHeaderInfo("To", to);
+			m.setHeaderInfo("Subject", subject);
+			m.MessageData = body;
+			return m;
+		}
+
+		static string sendEmail(int port, string more)
+		{
+			return "<agent class='com.belrovex.email.SendEmailAgent' name='mail' smtp_host='127.0.0.1' smtp_port='" + port + "' smtp_sleep_ms='50' " + more + "/>";
+		}
+
+		static TextRange all(string s)
+		{
+			StringTextBuffer b = new StringTextBuffer(s);
+			return new TextRange(b, 0, b.Length);
+		}
+
+		[Fact]
+		public void SendEmailAgentLogsInSendsQueuedMessagesAndReportsOneWithoutTo()
+		{
+			using (MailServer server = new MailServer())
+			{
+				SendEmailInterface se;
+				using (Kernel k = new Kernel(sendEmail(server.port, "auth_username='mailer' auth_password='secret'")))
+				{
+					se = (SendEmailInterface) ServiceManager.getService("send_email");
+					se.sendEmailMessage(message("Alice <alice@x.test>", "bob@x.test, Carol <carol@x.test>", "one", "Hi both.\n"));
+					se.sendEmailMessage(message("alice@x.test", null, "lost", "Nobody.\n"));
+					se.sendEmailMessage(message("alice@x.test", "c>d@x.test", "refused", "Bad recipient.\n"));
+					se.sendEmailMessage(message("a>b@x.test", "bob@x.test", "refused", "Bad sender.\n"));
+					se.sendEmailMessage(message("alice@x.test", "dave@x.test", "two", "Hi Dave.\n"));
+					string[] mail = server.mail(2);
+					Assert.Equal(new object[] { "AUTH LOGIN", "bWFpbGVy", "c2VjcmV0" }, server.log.GetRange(0, 3).ToArray());
+					Assert.Contains(":alice@x.test> <bob@x.test>,<carol@x.test>\n", mail[0]);
+					Assert.Contains("From: Alice <alice@x.test>\nTo: bob@x.test, Carol <carol@x.test>\nSubject: one\n\nHi both.\n", mail[0]);
+					Assert.Contains(":alice@x.test> <dave@x.test>\n", mail[1]);
+					Assert.Contains("Subject: two\n\nHi Dave.\n", mail[1]);
+					Assert.Contains("Message 2 is missing \"To\" field.", k.reporter.Text);
+					Assert.Contains("Message 3 could not be sent because the recipient email address is invalid", k.reporter.Text);
+					Assert.DoesNotContain("Message 3 could not be sent because the sender", k.reporter.Text);
+					Assert.Contains("Message 4 could not be sent because the sender email address is invalid", k.reporter.Text);
+				}
+				// stopped: its sending thread has ended, so nothing handed to it goes out
+				try { se.sendEmailMessage(message("alice@x.test", "bob@x.test", "after stop", "")); }
+				catch (NullReferenceException) { }
+				Thread.Sleep(300);
+				Assert.DoesNotContain("after stop", string.Join("", (string[]) server.log.ToArray(typeof(string))));
+			}
+		}
+
+		[Fact]
+		public void BugReportsArriveAsOneDigestPerRecipientOnWakeup()
+		{
+			using (MailServer server = new MailServer())
+			using (Kernel k = new Kernel(sendEmail(server.port, "") +
+				"<agent class='com.belrovex.email.EmailBugReportAgent' name='bugs' schedule='between 0:0:0-23:59:59 every 1s' reply_to='bugs@x.test' recipients='dev1@x.test, dev2@x.test'/>"))
+			{
+				EmailBugReportAgent bugs = (EmailBugReportAgent) ServiceManager.getService("bug_report");
+				bugs.submitBugReport("ann", "The page is blank.");
+				bugs.submitBugReport("ben", "Login fails.");
+				string[] mail = server.mail(2);
+				Assert.Contains(":bugs@x.test> <dev1@x.test>\n", mail[0]);
+				Assert.Contains(":bugs@x.test> <dev2@x.test>\n", mail[1]);
+				foreach (string m in mail)
+				{
+					Assert.Contains("subject: Bug Report - ", m);
+					Assert.Matches("\nann - [^\n]*\nThe page is blank.\n\nben - [^\n]*\nLogin fails.\n", m);
+				}
+				bugs.wakeup();
+				Assert.Equal(2, k.reporter.Text.Split(new string[] { "Sending bug report to" }, StringSplitOptions.None).Length - 1);
+			}
+		}
+
+		[Fact]
+		public void EmailReporterPassesLinesOnAndMailsThemTogetherOnWakeup()
+		{
+			using (MailServer server = new MailServer())
+			using (Kernel k = new Kernel(
+				"<agent class='com.belrovex.email.EmailReporter' name='reporter' reply_to='agents@x.test' recipients='ops@x.test'/>" +
+				sendEmail(server.port, "")))
+			{
+				EmailReporter reporter = (EmailReporter) NK.DefaultReporter;
+				Agent agent = (Agent) ServiceManager.getService("send_email");
+				agent.println("all is well");
+				agent.warning("disk is filling");
+				agent.error("disk is full", new IOException("no space"));
+				Assert.Contains("_mail: all is well", k.reporter.Text);
+				Assert.Contains("_mail: disk is filling", k.reporter.Text);
+				Assert.Contains("_mail: disk is full no space", k.reporter.Text);
+
+				reporter.wakeup();
+				string mail = server.mail(1)[0];
+				Assert.Contains(":agents@x.test> <ops@x.test>\n", mail);
+				Assert.Contains("_mail] all is well\n", mail);
+				Assert.Contains("_mail? disk is filling\n", mail);
+				Assert.Contains("_mail! disk is full\n", mail);
+			}
+		}
+
+		[Fact]
+		public void EmailerSendsItsQueueToPort25OfTheHost()
+		{
+			using (MailServer server = new MailServer(IPAddress.Parse("127.0.0.2"), 25))
+			{
+				Emailer emailer = new Emailer("127.0.0.2", 0);
+				emailer.send(message("alice@x.test", "bob@x.test", "one", "First.\n"));
+				emailer.send(message("alice@x.test", "carol@x.test", "two", "Second.\n"));
+				string[] mail = server.mail(2);
+				Assert.Contains(":alice@x.test> <bob@x.test>\n", mail[0]);
+				Assert.Contains("Subject: one\n\nFirst.\n", mail[0]);
+				Assert.Contains(":alice@x.test> <carol@x.test>\n", mail[1]);
+			}
+		}
+
+		[Fact]
+		public void ReceiverAnswersEachCommandAndUsesAnAddedParser()
+		{
+			using (MailServer server = new MailServer())
+			using (TcpClient c = new TcpClient("127.0.0.1", server.port))
+			{
+				Session s = new Session(c);
+				Assert.StartsWith("220 ", s.reply());
+				Assert.StartsWith("250 ", s.send("NOOP"));
+				string ehlo = s.send("EHLO client.x.test");
+				Assert.StartsWith("250-", ehlo);
+				Assert.EndsWith("\n250 AUTH", ehlo);
+				Assert.StartsWith("503 ", s.send("HELO client.x.test"));
+				Assert.Equal("250 <alice@x.test>... Sender OK", s.send("MAIL FROM:<alice@x.test>"));
+				Assert.Equal("250 <bob@x.test>... Recipient OK", s.send("RCPT TO:<bob@x.test>"));
+				Assert.Equal("550 bob... user unknown", s.send("VRFY bob"));
+				Assert.Equal("334 VXNlcm5hbWU6", s.send("AUTH LOGIN"));
+				Assert.StartsWith("354 ", s.send("DATA"));
+				Assert.Equal("250 Message accepted for delivery", s.send("Subject: hi\r\n\r\n..dot\r\nbody\r\n."));
+				Assert.Equal("250 Reset state", s.send("RSET"));
+				Assert.StartsWith("221 ", s.send("QUIT"));
+				string mail = server.mail(1)[0];
+				Assert.Contains(":alice@x.test> <bob@x.test>\n", mail);
+				Assert.EndsWith("\nSubject: hi\n\n.dot\nbody\n", mail);
+				Assert.Contains("AUTH LOGIN", server.log.ToArray());
+			}
+		}
+
+		[Fact]
+		public void ReceiverRefusesCommandsOutOfOrder()
+		{
+			using (MailServer server = new MailServer())
+			using (TcpClient c = new TcpClient("127.0.0.1", server.port))
+			{
+				Session s = new Session(c);
+				s.reply();
+				Assert.Equal("503 Need MAIL command", s.send("RCPT TO:<bob@x.test>"));
+				Assert.Equal("503 Need MAIL command", s.send("DATA"));
+				Assert.StartsWith("250 ", s.send("MAIL FROM:<alice@x.test>"));
+				Assert.Equal("503 Need RCPT (Recipient)", s.send("DATA"));
+				Assert.Equal("553 Requested Action not taken; mailbox syntax incorrect", s.send("RCPT TO:<<bob@x.test>"));
+				Assert.Equal("503 Sender already specified... reset state", s.send("MAIL FROM:<alice@x.test>"));
+				Assert.Equal("503 Need MAIL command", s.send("RCPT TO:<bob@x.test>"));
+				Assert.Equal("500 Syntax error, command unrecognized", s.send("SEND"));
+				Assert.StartsWith("221 ", s.send("QUIT"));
+			}
+		}
+
+		[Fact]
+		public void SenderReadsWholeRepliesThrowsOnRefusedAddressesAndStuffsDots()
+		{
+			using (MailServer server = new MailServer())
+			using (TcpClient c = new TcpClient("127.0.0.1", server.port))
+			{
+				ESMTPSender sender = new ESMTPSender(c);
+				Assert.True(sender.sendEhlo());
+				Assert.True(sender.sendRset());
+				ESMTPException e = Assert.Throws<ESMTPException>(() => sender.sendMessage(message("a>b@x.test", "bob@x.test", "s", "x")));
+				Assert.Equal(ESMTPException.FROM, e.Type);
+				Assert.StartsWith("553 ", (string) e.Info);
+				Assert.True(sender.sendRset());
+				e = Assert.Throws<ESMTPException>(() => sender.sendMessage(message("alice@x.test", "bob@x.test, c>d@x.test", "s", "x")));
+				Assert.Equal(ESMTPException.TO, e.Type);
+				Assert.True(sender.sendRset());
+				Assert.True(sender.sendMessage(message("alice@x.test", "bob@x.test", "dots", ".one\n.\n..two\nend")));
+				Assert.EndsWith("\n\n.one\n.\n..two\nend\n", server.mail(1)[0]);
+				sender.disconnect();
+				Assert.False(sender.sendRset());
+			}
+		}
+
+		[Fact]
+		public void EmailHeaderReducesEachAddressForm()
+		{
+			ArrayList to = new ArrayList();
+			IEnumerator e = EmailHeader.getSendToUsers("To: Bob Smith <bob@x.test>, carol@x.test (Carol),,[desk] dave @x.test");
+			while (e.MoveNext())
+				to.Add(e.Current);
+			Assert.Equal(new object[] { "bob@x.test", "carol@x.test", "dave@x.test" }, to.ToArray());
+			Assert.Equal("ann@x.test", EmailHeader.getSendToUser("TO: \"Ann\" <ann@x.test>, more"));
+		}
+
+		[Fact]
+		public void EmailToolsChangeAndFindTextInBuffers()
+		{
+			Assert.Equal("a-b-c", EmailTools.change(",", "-", all("a,b,c")).Text);
+			Assert.Equal("dog CAT", EmailTools.change("cat", "dog", all("cat CAT")).Text);
+			Assert.Equal("dog dog", EmailTools.change("cat", "dog", all("cat CAT"), true).Text);
+
+			TextRange t = all("<b>one</b> <B>two</b>");
+			Assert.Equal("<b>one</b>", EmailTools.textBetween("<b>", "</b>", t).Text);
+			Assert.Equal("<B>two</b>", EmailTools.textBetween("<b>", "</b>", new TextRange(t.TextBuffer, 4, 21)).Text);
+			Assert.Null(EmailTools.textBetween("<b>", "</b>", new TextRange(t.TextBuffer, 4, 20)));
+			Assert.Null(EmailTools.textBetween("<B>", "</B>", t, false));
+
+			Assert.Equal("ab", EmailTools.stripSpecialChars("a&#60;b"));
+			Assert.Equal("x  y", EmailTools.stripSpecialChars("x &amp; y"));
+			Assert.Equal("a&lt;b&gt;<BR>c", EmailTools.fixForHTML("a<b>\nc"));
+		}
+
+		[Fact]
+		public void EmailToolsFormatWrapNumbersAndAddresses()
+		{
+			Assert.Equal("aaaa bbbb\ncccc dddd\neeee", EmailTools.formatWrap("aaaa bbbb cccc dddd eeee", 10));
+			Assert.Equal("2.99", EmailTools.formatDouble(2.999));
+			Assert.Equal("4", EmailTools.formatDouble(4.001, 2));
+			Assert.Equal("1.500", EmailTools.formatDouble(1.5, 3, true));
+			Assert.Equal("5.00", EmailTools.formatDouble(5.0, true));
+			Assert.Equal("1E-05", EmailTools.formatDouble(0.00001));
+
+			Pair p = EmailTools.parseEmailAddress("Bob Smith <bob@x.test>");
+			Assert.Equal("bob@x.test", p.First);
+			Assert.Equal("Bob Smith", p.Second);
+			p = EmailTools.parseEmailAddress("(bob@x.test) \"Bob\"");
+			Assert.Equal("bob@x.test", p.First);
+			Assert.Equal("Bob", p.Second);
+			Assert.Equal("No Email", EmailTools.parseEmailAddress(null).First);
+			Assert.Equal("nobody", EmailTools.parseEmailAddress(" nobody ").Second);
+			Assert.Equal("@x.test", EmailTools.parseEmailAddress("@x.test").First);
+
+			Assert.Equal("a", EmailTools.stripEnds(" <(\"a\")> "));
+			Assert.Equal("(a>", EmailTools.stripEnds("(a>"));
+			Assert.Equal("", EmailTools.stripEnds(null));
+		}
+
+		[Fact]
+		public void ESMTPExceptionNamesItsTypeAndInfo()
+		{
+			Assert.Equal("ESMTPException TO (11); info: 550 no such user", new ESMTPException(ESMTPException.TO, "550 no such user").ToString());
+			Assert.Equal("ESMTPException AUTH (20)", new ESMTPException(ESMTPException.AUTH).ToString());
+			Assert.Equal("ESMTPException ", new ESMTPException(99).ToString());
+		}
+	}
+}
