@@ -61,6 +61,25 @@ namespace Belrovex.Tests
 		}
 
 		[Fact]
+		public void AValueThatFillsOneBlockExactlyReadsBack()
+		{
+			string path = Path.GetTempFileName();
+			try
+			{
+				// 4767 characters serialize to 4792 bytes, all that one default block holds
+				string full = new string('f', 4767);
+				Props p = new Props(new FilePropsContainer(path));
+				p.setProperty("full", full);
+				Assert.Equal(full, p.getProperty("full"));
+				Assert.Equal(full, new Props(new FilePropsContainer(path)).getProperty("full"));
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
 		public void ChainedBlocksCarryTagsAndLengthsAndReadBackAfterReopening()
 		{
 			string path = Path.GetTempFileName();

@@ -88,12 +88,6 @@ namespace Belrovex.Tests
 			Assert.Equal("HTTP/1.1 404 Nope\r\nX: y\r\n\r\ngone\n", Text(m));
 
 			m = new MemoryStream();
-			r = Request("HEAD / HTTP/1.1\r\n\r\n", m);
-			r.HeadRequest = true;
-			r.println("body");
-			Assert.EndsWith("Connection: close\r\n\r\n", Text(m));
-
-			m = new MemoryStream();
 			r = Request("GET / HTTP/1.1\r\n\r\n", m);
 			r.bufferOutput = true;
 			r.println("hello");
@@ -110,6 +104,19 @@ namespace Belrovex.Tests
 			r.print("HTTP/1.1 200 Ok\r\n\r\nabcd");
 			r.close();
 			Assert.Equal("HTTP/1.1 200 Ok\r\nContent-Length: 4\r\n\r\n", Text(m));
+
+			m = new MemoryStream();
+			r = Request("GET / HTTP/1.1\r\n\r\n", m);
+			r.bufferOutput = true;
+			r.print("HTTP/1.1 200 Ok\n\nhi");
+			r.close();
+			Assert.Equal("HTTP/1.1 200 Ok\r\nContent-Length: 2\r\n\nhi", Text(m));
+
+			m = new MemoryStream();
+			r = Request("HEAD / HTTP/1.1\r\n\r\n", m);
+			r.HeadRequest = true;
+			r.println("HTTP/1.1 200 Ok\r\nX: y\r\n\r\nbody");
+			Assert.Equal("HTTP/1.1 200 Ok\r\nX: y\r\n\r\n", Text(m));
 		}
 
 		[Fact]
@@ -158,6 +165,7 @@ namespace Belrovex.Tests
 				{
 					HTTPRedirectAgent agent = (HTTPRedirectAgent) ServiceManager.getService("http_redirect.agent");
 					Assert.True(agent.isRedirected("/old", "any.example:8080"));
+					Assert.True(agent.isRedirected("/old", "any.example"));
 					Assert.True(agent.isRedirected("/p", "h.example"));
 					Assert.True(agent.isRedirected("/p", "d.example"));
 					Assert.True(agent.isRedirected("/anything", "w.example"));
@@ -167,6 +175,7 @@ namespace Belrovex.Tests
 					Assert.Equal("http://c.example/anything", Location(agent, "/anything", "w.example"));
 					Assert.Equal("http://d2.example/", Location(agent, "/p", "d.example"));
 					Assert.Equal("http://a.example/new", Location(agent, "/old", "any.example:8080"));
+					Assert.Equal("http://a.example/new", Location(agent, "/old", "any.example"));
 					Assert.Equal("http://one.example/", Location(agent, "/x", "r.example:81"));
 					Assert.Equal("http://two.example/", Location(agent, "/x", "r.example:81"));
 					Assert.Equal("http://one.example/", Location(agent, "/x", "r.example:81"));

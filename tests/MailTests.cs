@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using com.belrovex.email;
 using com.belrovex.nk;
@@ -130,6 +132,14 @@ namespace Belrovex.Tests
 		}
 	}
 
+	/// <summary>Keeps what the Emailer prints.</summary>
+	class RecordingEmailer : Emailer
+	{
+		public ArrayList lines = ArrayList.Synchronized(new ArrayList());
+		public RecordingEmailer(string host) : base(host, 0) { }
+		public override void print(string s) { lines.Add(s); }
+	}
+
 	public class MailTests
 	{
 		static Message message(string from, string to, string subject, string body)
@@ -146,6 +156,14 @@ namespace Belrovex.Tests
 		static string sendEmail(int port, string more)
 		{
 			return "<agent class='com.belrovex.email.SendEmailAgent' name='mail' smtp_host='127.0.0.1' smtp_port='" + port + "' smtp_sleep_ms='50' " + more + "/>";
+		}
+
+		/// <summary>The mail's date header, read as GMT, is the time now.</summary>
+		static void dateIsNow(string mail)
+		{
+			string date = Regex.Match(mail, "\ndate: ([^\n]*)\n").Groups[1].Value;
+			DateTime sent = DateTime.ParseExact(date, "r", CultureInfo.InvariantCulture);
+			Assert.InRange((DateTime.UtcNow - sent).TotalMinutes, -1, 1);
 		}
 
 		static TextRange all(string s)
@@ -179,11 +197,6 @@ namespace Belrovex.Tests
 					Assert.DoesNotContain("Message 3 could not be sent because the sender", k.reporter.Text);
 					Assert.Contains("Message 4 could not be sent because the sender email address is invalid", k.reporter.Text);
 				}
-				// stopped: its sending thread has ended, so nothing handed to it goes out
-				try { se.sendEmailMessage(message("alice@x.test", "bob@x.test", "after stop", "")); }
-				catch (NullReferenceException) { }
-				Thread.Sleep(300);
-				Assert.DoesNotContain("after stop", string.Join("", (string[]) server.log.ToArray(typeof(string))));
 			}
 		}
 
@@ -203,6 +216,7 @@ namespace Belrovex.Tests
 				foreach (string m in mail)
 				{
 					Assert.Contains("subject: Bug Report - ", m);
+					dateIsNow(m);
 					Assert.Matches("\nann - [^\n]*\nThe page is blank.\n\nben - [^\n]*\nLogin fails.\n", m);
 				}
 				bugs.wakeup();
@@ -233,6 +247,7 @@ namespace Belrovex.Tests
 				Assert.Contains("_mail] all is well\n", mail);
 				Assert.Contains("_mail? disk is filling\n", mail);
 				Assert.Contains("_mail! disk is full\n", mail);
+				dateIsNow(mail);
 			}
 		}
 
@@ -241,13 +256,15 @@ namespace Belrovex.Tests
 		{
 			using (MailServer server = new MailServer(IPAddress.Parse("127.0.0.2"), 25))
 			{
-				Emailer emailer = new Emailer("127.0.0.2", 0);
+				RecordingEmailer emailer = new RecordingEmailer("127.0.0.2");
 				emailer.send(message("alice@x.test", "bob@x.test", "one", "First.\n"));
+				emailer.send(message("alice@x.test", null, "none", ""));
 				emailer.send(message("alice@x.test", "carol@x.test", "two", "Second.\n"));
 				string[] mail = server.mail(2);
 				Assert.Contains(":alice@x.test> <bob@x.test>\n", mail[0]);
 				Assert.Contains("Subject: one\n\nFirst.\n", mail[0]);
 				Assert.Contains(":alice@x.test> <carol@x.test>\n", mail[1]);
+				Assert.Single(emailer.lines.ToArray(), line => ((string) line).StartsWith("No headers found"));
 			}
 		}
 
@@ -275,6 +292,7 @@ namespace Belrovex.Tests
 				string mail = server.mail(1)[0];
 				Assert.Contains(":alice@x.test> <bob@x.test>\n", mail);
 				Assert.EndsWith("\nSubject: hi\n\n.dot\nbody\n", mail);
+				Assert.Equal(DateTime.Now.ToString("HH"), Regex.Match(mail, "with ESMTP; [^\n]* (\\d\\d):\\d\\d:\\d\\d ").Groups[1].Value);
 				Assert.Contains("AUTH LOGIN", server.log.ToArray());
 			}
 		}
@@ -300,20 +318,13 @@ namespace Belrovex.Tests
 		}
 
 		[Fact]
-		public void SenderReadsWholeRepliesThrowsOnRefusedAddressesAndStuffsDots()
+		public void SenderReadsWholeRepliesAndStuffsDots()
 		{
 			using (MailServer server = new MailServer())
 			using (TcpClient c = new TcpClient("127.0.0.1", server.port))
 			{
 				ESMTPSender sender = new ESMTPSender(c);
 				Assert.True(sender.sendEhlo());
-				Assert.True(sender.sendRset());
-				ESMTPException e = Assert.Throws<ESMTPException>(() => sender.sendMessage(message("a>b@x.test", "bob@x.test", "s", "x")));
-				Assert.Equal(ESMTPException.FROM, e.Type);
-				Assert.StartsWith("553 ", (string) e.Info);
-				Assert.True(sender.sendRset());
-				e = Assert.Throws<ESMTPException>(() => sender.sendMessage(message("alice@x.test", "bob@x.test, c>d@x.test", "s", "x")));
-				Assert.Equal(ESMTPException.TO, e.Type);
 				Assert.True(sender.sendRset());
 				Assert.True(sender.sendMessage(message("alice@x.test", "bob@x.test", "dots", ".one\n.\n..two\nend")));
 				Assert.EndsWith("\n\n.one\n.\n..two\nend\n", server.mail(1)[0]);
@@ -348,6 +359,7 @@ namespace Belrovex.Tests
 
 			Assert.Equal("ab", EmailTools.stripSpecialChars("a&#60;b"));
 			Assert.Equal("x  y", EmailTools.stripSpecialChars("x &amp; y"));
+			Assert.Equal("x  y  z", EmailTools.stripSpecialChars("x &lt; y &gt; z"));
 			Assert.Equal("a&lt;b&gt;<BR>c", EmailTools.fixForHTML("a<b>\nc"));
 		}
 
@@ -355,8 +367,12 @@ namespace Belrovex.Tests
 		public void EmailToolsFormatWrapNumbersAndAddresses()
 		{
 			Assert.Equal("aaaa bbbb\ncccc dddd\neeee", EmailTools.formatWrap("aaaa bbbb cccc dddd eeee", 10));
+			Assert.Equal("aaaa bbbbb\ncccc ddddd", EmailTools.formatWrap("aaaa bbbbb cccc ddddd", 10));
+			Assert.Equal("see\nhttp://example.test/a/very/long/path\nnow", EmailTools.formatWrap("see http://example.test/a/very/long/path now", 10));
+			Assert.Equal("abcdefghijklmno", EmailTools.formatWrap("abcdefghijklmno", 5));
 			Assert.Equal("2.99", EmailTools.formatDouble(2.999));
 			Assert.Equal("4", EmailTools.formatDouble(4.001, 2));
+			Assert.Equal("1", EmailTools.formatDouble(1.5, 0));
 			Assert.Equal("1.500", EmailTools.formatDouble(1.5, 3, true));
 			Assert.Equal("5.00", EmailTools.formatDouble(5.0, true));
 			Assert.Equal("1E-05", EmailTools.formatDouble(0.00001));

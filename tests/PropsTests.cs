@@ -82,6 +82,9 @@ namespace Belrovex.Tests
 			a.setProperty("name", "d");
 			Assert.False(list.needsToSave());
 			Assert.True(list.removeProps(b));
+			list.resetNeedsToSave();
+			b.setProperty("name", "e");
+			Assert.False(list.needsToSave());
 			Assert.False(list.removeProps(b));
 			Assert.Empty(list.listProps());
 		}

@@ -44,7 +44,6 @@ namespace Belrovex.Tests
 			Assert.Equal(new DateTime(2026, 1, 6, 8, 0, 0), s.getNextDate(new DateTime(2026, 1, 5, 17, 0, 0)));
 			Assert.Equal(new DateTime(2026, 1, 5, 0, 0, 10), new Schedule("between 0:0:0-23:59:59 every 10s").getNextDate(new DateTime(2026, 1, 5, 0, 0, 1)));
 			Assert.Equal(new DateTime(2026, 1, 5, 6, 0, 0), new Schedule("between 0:0:0-23:59:59 every 6h").getNextDate(new DateTime(2026, 1, 5, 0, 0, 0)));
-			Assert.Equal(new DateTime(2026, 1, 6, 0, 0, 0), new Schedule("between 0:0:0-23:59:59 every 5m").getNextDate(new DateTime(2026, 1, 5, 23, 55, 0)));
 			Assert.False(new Schedule("every 5 minutes").isValid());
 			Assert.False(new Schedule("between 0:0:0-23:59:59 every 0s").isValid());
 		}

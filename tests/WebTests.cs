@@ -97,6 +97,9 @@ namespace Belrovex.Tests
 				Assert.EndsWith("Connection: close\r\n\r\n", head);
 
 				Assert.StartsWith("HTTP/1.1 404 Not Found\r\n", Get("/nothing.agent"));
+				head = Send("HEAD /nothing.agent HTTP/1.1\r\nHost: x\r\n\r\n");
+				Assert.StartsWith("HTTP/1.1 404 Not Found\r\n", head);
+				Assert.EndsWith("\r\n\r\n", head);
 				Assert.StartsWith("HTTP/1.1 500 Internal Server Error\r\n", Get("/throw.agent"));
 				Assert.Contains("Request for /throw.agent failed page broke", k.reporter.Text);
 			}

@@ -804,7 +804,7 @@ namespace com.belrovex.email
 		{
 			
 			System.DateTime now = System.DateTime.Now;
-            System.String time = now.ToString("ddd, d MMM yyyy hh:mm:ss z");
+            System.String time = now.ToString("ddd, d MMM yyyy HH:mm:ss z");
             System.String hostName = sendingHost == null ? "UNKNOWN HOST" : System.Net.Dns.GetHostName();
 			
 			System.String received = "Received: from " + hostName + " by " + localHostName + " with ESMTP; " + time;

@@ -136,7 +136,7 @@ namespace com.belrovex.email
 					this.println("Sending bug report to "+recipient);
 					Message m = new Message();
 					m.setHeaderInfo("from",reply_to);
-					m.setHeaderInfo("date",now.ToString("r"));
+					m.setHeaderInfo("date",now.ToUniversalTime().ToString("r"));
 					m.setHeaderInfo("subject",title);
 					// Every recipient gets the same body. A separate Message is built for each
 					// recipient so each one carries its own "to" header.

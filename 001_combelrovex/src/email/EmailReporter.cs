@@ -88,7 +88,7 @@ namespace com.belrovex.email
 					this.println("Sending bug report to "+recipient);
 					Message m = new Message();
 					m.setHeaderInfo("from", reply_to);
-					m.setHeaderInfo("date", now.ToString("r"));
+					m.setHeaderInfo("date", now.ToUniversalTime().ToString("r"));
 					m.setHeaderInfo("subject", title);
 					m.setMessage(b.ToString());
 					m.setHeaderInfo("to", recipient);

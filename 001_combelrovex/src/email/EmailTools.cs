@@ -70,26 +70,33 @@ namespace com.belrovex.email
 		}
 		
 		/// <summary>
-		/// When a line reaches width characters, the last space seen becomes a newline and scanning
-		/// resumes there: formatWrap("aaaa bbbb cccc", 10) gives "aaaa\nbbbb cccc".
+		/// When a line reaches width characters, the last space seen on it becomes a newline and
+		/// scanning resumes there: formatWrap("aaaa bbbb cccc", 10) gives "aaaa bbbb\ncccc". A word
+		/// longer than width stays whole and breaks at the next space.
 		/// </summary>
 		public static string formatWrap(string s, int width)
 		{
 			System.Text.StringBuilder buf = new System.Text.StringBuilder(s);
-			int lastSpace = 0;
+			int lastSpace = - 1;
 			int count = 0;
 			int i;
 			for (i = 0; i < buf.Length; i++)
 			{
+				if (buf[i] == '\n')
+				{
+					lastSpace = - 1;
+					count = 0;
+					continue;
+				}
 				if (buf[i] == ' ')
 					lastSpace = i;
-				if (buf[i] == '\n')
-					count = 0;
-				if (count == width)
+				if (count >= width && lastSpace != - 1)
 				{
 					buf[lastSpace] = '\n';
 					i = lastSpace;
+					lastSpace = - 1;
 					count = 0;
+					continue;
 				}
 				count++;
 			}
@@ -106,7 +113,7 @@ namespace com.belrovex.email
 		public static string stripSpecialChars(string s)
 		{
 			StringTextBuffer stb = new StringTextBuffer(s);
-			com.belrovex.text.RegExpTextFinder tf = new com.belrovex.text.RegExpTextFinder("&#*.*;");
+			com.belrovex.text.RegExpTextFinder tf = new com.belrovex.text.RegExpTextFinder("&#*.*?;");
 			while (true)
 			{
 				// Each pass searches again from the start until no match is left.
@@ -157,7 +164,7 @@ namespace com.belrovex.email
 					// When not fixed, all-zero kept digits are dropped: formatDouble(4.001, 2)
 					// keeps "00" and returns "4". When fixed, formatDouble(1.5, 3, true) pads to
 					// "1.500".
-					if (double.Parse(decimals) == 0)
+					if (decimals.Equals("") || double.Parse(decimals) == 0)
 					{
 						decimals = "";
 					}

@@ -135,7 +135,6 @@ namespace com.belrovex.email
 									if (m.getHeaderInfo("From").Equals("") || m.getHeaderInfo("To").Equals(""))
 									{
 										print("No headers found in message: "+m);
-										communicating = false;
 									}
 									else if (!sender.sendMessage(m))
 									{

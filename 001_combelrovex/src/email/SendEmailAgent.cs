@@ -224,7 +224,7 @@ namespace com.belrovex.email {
 												success=true;
 												error("Message "+messageCount+" could not be sent because the recipient email address is invalid");
 											}
-											if (ex.Type == ESMTPException.FROM)
+											if (ex.Type == 7)
 											{
 												success=true;
 												error("Message "+messageCount+" could not be sent because the sender email address is invalid");

@@ -784,7 +784,13 @@ namespace com.belrovex.httpd
                 // cut at the blank line.
                 if (isHeadReq)
                 {
-                    if (s.IndexOf("\n\n") != - 1)
+                    if (s.IndexOf("\r\n\r\n") != - 1)
+                    {
+                        s = s.Substring(0, (s.IndexOf("\r\n\r\n") + 4) - (0));
+                        headerSent = true;
+                        headerSending = false;
+                    }
+                    else if (s.IndexOf("\n\n") != - 1)
                     {
                         // +2 keeps the "\n\n" that ends the headers.
                         s = s.Substring(0, (s.IndexOf("\n\n") + 2) - (0));
@@ -828,7 +834,14 @@ namespace com.belrovex.httpd
             {
                 if (isHeadReq)
                 {
-                    if (s.IndexOf("\n\n") != - 1)
+                    if (s.IndexOf("\r\n\r\n") != - 1)
+                    {
+                        // +3 stops before the last "\n", which the write appends.
+                        s = s.Substring(0, (s.IndexOf("\r\n\r\n") + 3) - (0));
+                        headerSent = true;
+                        headerSending = false;
+                    }
+                    else if (s.IndexOf("\n\n") != - 1)
                     {
                         // +1 keeps one "\n", and the newline appended on write completes the blank
                         // line. Example: "X: y\n\nbody" goes out as "X: y\n\n".
@@ -1082,7 +1095,7 @@ namespace com.belrovex.httpd
                             int eol = buffer.IndexOf("\r\n");
                             if (!crlf)
                             {
-                                pos += 2;
+                                pos -= 2;
                                 eol = buffer.IndexOf("\n");
                             }
                             // Only the header part is searched, case-insensitively.

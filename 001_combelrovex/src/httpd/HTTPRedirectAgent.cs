@@ -164,7 +164,7 @@ namespace com.belrovex.httpd
 						redirect = redirects.getRedirect("https://" + host + path);
 					}
 				}
-				else if (redirects.containsKey(path))
+				if (redirect == null && redirects.containsKey(path))
 				{
 					redirect = redirects.getRedirect(path);
 				}
@@ -262,7 +262,7 @@ namespace com.belrovex.httpd
 					found = true;
 				}
 			}
-			else if (redirects.containsKey(path))
+			if (!found && redirects.containsKey(path))
 			{
 				found = true;
 			}

@@ -12,13 +12,11 @@ namespace com.belrovex.nk
 	{
 		protected internal Props props;
 		protected internal Stream outputStream;
-		protected internal Stream errorStream;
 
 		public AgentRequest(Props p, Stream outputStream, Stream errorStream) : base(p.PropsContainer)
 		{
 			this.props = p;
 			this.outputStream = outputStream;
-			this.errorStream = errorStream;
 		}
 
 		public virtual Props Props

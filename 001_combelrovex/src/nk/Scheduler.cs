@@ -56,7 +56,8 @@ namespace com.belrovex.nk
 		}
 
 		/// <summary>
-		/// No wakeup starts after this returns. False when s was not scheduled.
+		/// Drops s from the schedule, so no further wakeup is planned for it; one that the scheduler
+		/// has already taken due may still run. False when s was not scheduled.
 		/// </summary>
 		public virtual bool unschedule(ISchedulable s)
 		{

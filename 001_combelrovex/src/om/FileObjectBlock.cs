@@ -387,7 +387,7 @@ namespace com.belrovex.om
 							}
 						}
 					}
-					else if (firstValue > 0 && firstValue < (store.BLOCK_SIZE - (headerLength + BODY_DATA_OFFSET)))
+					else if (firstValue > 0 && firstValue <= (store.BLOCK_SIZE - (headerLength + BODY_DATA_OFFSET)))
 					{
 						// contains just data, zero-wasted...
 						byte[] readBytes = store.readBytes(Offset + headerLength + BODY_DATA_OFFSET, Offset + headerLength + BODY_DATA_OFFSET + firstValue);

@@ -184,6 +184,7 @@ namespace com.belrovex.props
 			bool ret = retVal;
 			if (ret)
 			{
+				p.removeListener(listener);
 				dirty = true;
 			}
 			
