@@ -30,12 +30,16 @@ namespace Belrovex.Tests
 				p.setInteger("count", 42);
 				p.setProperty("when", when);
 				p.setProperty("big", big);
+				Props more = new Props();
+				more.setProperty("copied", "yes");
+				c.copy(more.PropsContainer);
 				c.ObjectID = "store-1";
 
 				FilePropsContainer c2 = new FilePropsContainer(path);
 				Props q = new Props(c2);
 				Assert.Equal("store-1", c2.ObjectID);
-				Assert.Equal(4, q.Keys.Count);
+				Assert.Equal(5, q.Keys.Count);
+				Assert.Equal("yes", q.getProperty("copied"));
 				Assert.Equal("Pizza", q.getProperty("name"));
 				Assert.Equal(42, q.getProperty("count"));
 				Assert.Equal(when, q.getProperty("when"));

@@ -220,12 +220,12 @@ namespace Belrovex.Tests
 
 			r = new HTTPRequest("/up");
 			r.requestType = HTTPRequest.PUT_REQUEST_TYPE;
-			r.dataSource = new MemoryStream(Encoding.ASCII.GetBytes("data"));
+			r.dataSource = new MemoryStream(new byte[] { (byte) 'd', 0xE9, (byte) 't', (byte) 'a' });
 			r.requestDataLength = 2;
 			MemoryStream m = new MemoryStream();
 			StreamWriter w = new StreamWriter(m);
 			Assert.True(r.writeRequest(w));
-			Assert.Equal("PUT /up HTTP/1.0\r\nConnection: close\r\nContent-length: 2\r\n\r\nda", Text(m));
+			Assert.Equal("PUT /up HTTP/1.0\r\nConnection: close\r\nContent-length: 2\r\n\r\nd\u00e9", Text(m));
 		}
 
 		[Fact]
@@ -259,6 +259,16 @@ namespace Belrovex.Tests
 				"<INPUT type=HIDDEN name=\"h\" value=\"&lt;x&gt;\">\n" +
 				"<TABLE BORDER>\n<TR>\n<TH>Key<TH>Value<TH>Class\n" +
 				"<TR><TD>k&lt;</TD><TD>v&amp;</TD><TD>System.String</TD></TR>\n</TABLE>\n", b.ToString());
+
+			// Only the SHA-256 digest of the password goes into the form.
+			string secretHash = "2bb80d537b1da3e38bd30361aa855686bde0eacd7162fef6a25fe97bf527a25b";
+			b.Length = 0;
+			w.writeLoginFields("ann", "secret");
+			Assert.Equal("<INPUT type=HIDDEN name=\"login_user\" value=\"ann\">\n<INPUT type=HIDDEN name=\"login_hash\" value=\"" + secretHash + "\">\n", b.ToString());
+			p.setProperty("name", "ann");
+			p.setProperty("password", "secret");
+			w.writeButton("/go", "Go", "op", p);
+			Assert.Contains("<INPUT type=HIDDEN name=login_hash value=\"" + secretHash + "\">\n", b.ToString());
 		}
 	}
 }

@@ -25,6 +25,15 @@ namespace Belrovex.Tests
 		public string parseCommand(string command) { log.Add(command); return reply; }
 	}
 
+	/// <summary>Ends the session from inside a command.</summary>
+	class Hangup : ICommandParser
+	{
+		ESMTPReceiver receiver;
+		public Hangup(ESMTPReceiver receiver) { this.receiver = receiver; }
+		public void addCommandParser(string command, ICommandParser parser) { }
+		public string parseCommand(string command) { receiver.disconnect(); return "250 Bye"; }
+	}
+
 	/// <summary>Logs each delivered message as "reverse-path forward-paths", a newline, and its data.</summary>
 	class LoggingReceiver : ESMTPReceiver
 	{
@@ -132,6 +141,27 @@ namespace Belrovex.Tests
 		}
 	}
 
+	/// <summary>
+	/// Keeps each message it is handed, and has another thread submit a bug report meanwhile,
+	/// waiting a little for it.
+	/// </summary>
+	class ReportingMail : SendEmailInterface
+	{
+		public ArrayList sent = ArrayList.Synchronized(new ArrayList());
+		public EmailBugReportAgent bugs;
+		public Thread late;
+		public void sendEmailMessage(IMessage m)
+		{
+			sent.Add(m.ToString());
+			if (late == null)
+			{
+				late = new Thread(() => bugs.submitBugReport("cy", "Arrived while mailing."));
+				late.Start();
+				late.Join(300);
+			}
+		}
+	}
+
 	/// <summary>Keeps what the Emailer prints.</summary>
 	class RecordingEmailer : Emailer
 	{
@@ -198,6 +228,23 @@ namespace Belrovex.Tests
 					Assert.Contains("Message 4 could not be sent because the sender email address is invalid", k.reporter.Text);
 				}
 			}
+
+			// A server that takes one connection: after the refused recipient no new session can
+			// be had, so the rest of the batch goes back to the queue, untried.
+			TcpListener once = new TcpListener(IPAddress.Loopback, 0);
+			once.Start();
+			new Thread(() => { Socket s = once.AcceptSocket(); once.Stop(); new LoggingReceiver(new ArrayList()).Socket = s; }) { IsBackground = true }.Start();
+			using (Kernel k = new Kernel(sendEmail(((IPEndPoint) once.LocalEndpoint).Port, "")))
+			{
+				SendEmailInterface se = (SendEmailInterface) ServiceManager.getService("send_email");
+				se.sendEmailMessage(message("alice@x.test", "c>d@x.test", "refused", "Bad recipient.\n"));
+				se.sendEmailMessage(message("alice@x.test", "dave@x.test", "later", "Waits.\n"));
+				for (int i = 0; i < 100 && !k.reporter.Text.Contains("Disconnected from"); i++)
+					Thread.Sleep(50);
+				Assert.Contains("Cannot connect to 127.0.0.1", k.reporter.Text);
+				Assert.DoesNotContain("Message 2 could not be sent", k.reporter.Text);
+				Assert.DoesNotContain("Releasing SMTP socket", k.reporter.Text);
+			}
 		}
 
 		[Fact]
@@ -221,6 +268,27 @@ namespace Belrovex.Tests
 				}
 				bugs.wakeup();
 				Assert.Equal(2, k.reporter.Text.Split(new string[] { "Sending bug report to" }, StringSplitOptions.None).Length - 1);
+			}
+
+			// A report submitted while the digest is handed on is kept for the next one.
+			ReportingMail reporting = new ReportingMail();
+			ServiceManager.register("reporting_mail", reporting);
+			try
+			{
+				using (new Kernel("<agent class='com.belrovex.email.EmailBugReportAgent' name='bugs' send_email_service_name='reporting_mail' recipients='dev@x.test'/>"))
+				{
+					reporting.bugs = (EmailBugReportAgent) ServiceManager.getService("bug_report");
+					reporting.bugs.submitBugReport("ann", "The page is blank.");
+					reporting.bugs.wakeup();
+					reporting.late.Join();
+					reporting.bugs.wakeup();
+					Assert.Equal(2, reporting.sent.Count);
+					Assert.Contains("Arrived while mailing.", (string) reporting.sent[1]);
+				}
+			}
+			finally
+			{
+				ServiceManager.unregister("reporting_mail", reporting);
 			}
 		}
 
@@ -248,6 +316,10 @@ namespace Belrovex.Tests
 				Assert.Contains("_mail? disk is filling\n", mail);
 				Assert.Contains("_mail! disk is full\n", mail);
 				dateIsNow(mail);
+
+				// What is logged while the digest is sent goes into the next one.
+				reporter.wakeup();
+				Assert.Contains("reporter] Sending bug report to ops@x.test\n", server.mail(2)[1]);
 			}
 		}
 
@@ -259,6 +331,7 @@ namespace Belrovex.Tests
 				RecordingEmailer emailer = new RecordingEmailer("127.0.0.2");
 				emailer.send(message("alice@x.test", "bob@x.test", "one", "First.\n"));
 				emailer.send(message("alice@x.test", null, "none", ""));
+				emailer.send(message("alice@x.test", "c>d@x.test", "refused", ""));
 				emailer.send(message("alice@x.test", "carol@x.test", "two", "Second.\n"));
 				string[] mail = server.mail(2);
 				Assert.Contains(":alice@x.test> <bob@x.test>\n", mail[0]);
@@ -272,8 +345,9 @@ namespace Belrovex.Tests
 		public void ReceiverAnswersEachCommandAndUsesAnAddedParser()
 		{
 			using (MailServer server = new MailServer())
-			using (TcpClient c = new TcpClient("127.0.0.1", server.port))
+			using (TcpClient c = new TcpClient(new IPEndPoint(IPAddress.Parse("127.0.0.3"), 0)))
 			{
+				c.Connect(IPAddress.Loopback, server.port);
 				Session s = new Session(c);
 				Assert.StartsWith("220 ", s.reply());
 				Assert.StartsWith("250 ", s.send("NOOP"));
@@ -293,6 +367,7 @@ namespace Belrovex.Tests
 				Assert.Contains(":alice@x.test> <bob@x.test>\n", mail);
 				Assert.EndsWith("\nSubject: hi\n\n.dot\nbody\n", mail);
 				Assert.Equal(DateTime.Now.ToString("HH"), Regex.Match(mail, "with ESMTP; [^\n]* (\\d\\d):\\d\\d:\\d\\d ").Groups[1].Value);
+				Assert.Contains("\nReceived: from 127.0.0.3 by ", mail);
 				Assert.Contains("AUTH LOGIN", server.log.ToArray());
 			}
 		}
@@ -314,6 +389,24 @@ namespace Belrovex.Tests
 				Assert.Equal("503 Need MAIL command", s.send("RCPT TO:<bob@x.test>"));
 				Assert.Equal("500 Syntax error, command unrecognized", s.send("SEND"));
 				Assert.StartsWith("221 ", s.send("QUIT"));
+			}
+
+			// disconnect() ends the session and the receiver's thread.
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			using (TcpClient c = new TcpClient("127.0.0.1", ((IPEndPoint) l.LocalEndpoint).Port))
+			{
+				LoggingReceiver r = new LoggingReceiver(new ArrayList());
+				r.addCommandParser("BYE", new Hangup(r), false);
+				r.Socket = l.AcceptSocket();
+				l.Stop();
+				Session s = new Session(c);
+				Assert.StartsWith("220 ", s.reply());
+				Assert.StartsWith("221 ", s.send("BYE"));
+				Assert.Equal("", s.reply());
+				for (int i = 0; i < 100 && r.IsAlive; i++)
+					Thread.Sleep(50);
+				Assert.False(r.IsAlive);
 			}
 		}
 
@@ -342,6 +435,7 @@ namespace Belrovex.Tests
 				to.Add(e.Current);
 			Assert.Equal(new object[] { "bob@x.test", "carol@x.test", "dave@x.test" }, to.ToArray());
 			Assert.Equal("ann@x.test", EmailHeader.getSendToUser("TO: \"Ann\" <ann@x.test>, more"));
+			Assert.Equal("bob@x.test:)", EmailHeader.getSendToUser("bob@x.test :) (Bob)"));
 		}
 
 		[Fact]
@@ -376,6 +470,17 @@ namespace Belrovex.Tests
 			Assert.Equal("1.500", EmailTools.formatDouble(1.5, 3, true));
 			Assert.Equal("5.00", EmailTools.formatDouble(5.0, true));
 			Assert.Equal("1E-05", EmailTools.formatDouble(0.00001));
+			CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("2.99", EmailTools.formatDouble(2.999));
+				Assert.Equal("1.50", EmailTools.formatDouble(1.5, true));
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
 
 			Pair p = EmailTools.parseEmailAddress("Bob Smith <bob@x.test>");
 			Assert.Equal("bob@x.test", p.First);
@@ -390,6 +495,7 @@ namespace Belrovex.Tests
 			Assert.Equal("a", EmailTools.stripEnds(" <(\"a\")> "));
 			Assert.Equal("(a>", EmailTools.stripEnds("(a>"));
 			Assert.Equal("", EmailTools.stripEnds(null));
+			Assert.Equal("\"", EmailTools.stripEnds("\""));
 		}
 
 		[Fact]

@@ -23,6 +23,14 @@ namespace Belrovex.Tests
 			Assert.False(inner.hasProperty("x"));
 			Assert.True(p.removeProperty("a:b"));
 			Assert.False(p.removeProperty("a:b"));
+
+			// A prefix with a plain value keeps "plain:k" as a key of its own.
+			p.setProperty("plain", "v");
+			p.setProperty("plain:k", "w");
+			Assert.Equal("w", p.getString("plain:k"));
+			Assert.Equal("v", p.getString("plain"));
+			Assert.True(p.removeProperty("plain:k"));
+			Assert.Equal("", p.getString("plain:k"));
 		}
 
 		[Fact]
@@ -49,6 +57,11 @@ namespace Belrovex.Tests
 			same.setProperty("shared", "yes");
 			Assert.Equal("yes", p.getString("shared"));
 			Assert.Equal(6, p.Keys.Count);
+
+			PropsContainer copied = new PropsContainer();
+			copied.copy(p.PropsContainer);
+			Assert.Equal("yes", copied.getProperty("shared"));
+			Assert.Equal(6, new Props(copied).Keys.Count);
 		}
 
 		[Fact]

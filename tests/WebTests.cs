@@ -185,6 +185,22 @@ namespace Belrovex.Tests
 					Assert.Equal("HTTP/1.1 204 Error\r\n\r\n\n", Send("PUT /a.txt HTTP/1.1\r\nHost: x\r\nContent-Length: 1\r\n\r\n"));
 					Assert.Equal("hello", File.ReadAllText(Path.Combine(dir, "a.txt")));
 					Assert.Equal("HTTP/1.1 204 Error\r\n\r\n\n", Send("PUT /../escape.txt HTTP/1.1\r\nContent-Length: 1\r\n\r\n"));
+
+					// A body that ends before Content-Length is not a created file.
+					using (TcpClient c = new TcpClient("127.0.0.1", port))
+					{
+						NetworkStream s = c.GetStream();
+						s.ReadTimeout = 5000;
+						Write(s, "PUT /short.txt HTTP/1.1\r\nContent-Length: 10\r\n\r\nabc");
+						c.Client.Shutdown(SocketShutdown.Send);
+						Assert.Equal("HTTP/1.1 204 Error\r\n\r\n\n", Read(s, null));
+					}
+
+					// A file that another holder keeps locked is reported as not writable.
+					((Agent) ServiceManager.getService("http_put.agent")).setProperty("allow_overwriting", "true");
+					using (new FileStream(Path.Combine(dir, "a.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+						Assert.Equal("HTTP/1.1 204 Error\r\n\r\n\n", Send("PUT /a.txt HTTP/1.1\r\nHost: x\r\nContent-Length: 1\r\n\r\n"));
+					Assert.Equal("hello", File.ReadAllText(Path.Combine(dir, "a.txt")));
 				}
 			}
 			finally
@@ -203,7 +219,8 @@ namespace Belrovex.Tests
 				port = FreePort();
 				string self = "http://127.0.0.1:" + port;
 				File.WriteAllText(file, self + "/old.agent=" + self + "/simple.agent\n" +
-					self + "/gone.agent=http://127.0.0.1:" + closed + "/x\n");
+					self + "/gone.agent=http://127.0.0.1:" + closed + "/x\n" +
+					"http://down.test>http://127.0.0.1:" + closed + "\n");
 				using (new Kernel("<agent class='com.belrovex.httpd.WebServer' name='web' port='" + port + "'/>" +
 					"<agent class='SimplePage' name='simple'/>" +
 					"<agent class='com.belrovex.httpd.HTTPRedirectAgent' name='redirect' redirect_file='" + file + "'/>"))
@@ -212,6 +229,7 @@ namespace Belrovex.Tests
 					Assert.StartsWith("HTTP/1.1 302 Object Moved\r\nLocation: " + self + "/simple.agent\r\n", moved);
 					Assert.Contains("<A HREF='" + self + "/simple.agent'>moved</A>", moved);
 					Assert.StartsWith("HTTP/1.1 404 ", Get("/gone.agent"));
+					Assert.StartsWith("HTTP/1.1 404 ", Send("GET /x HTTP/1.1\r\nHost: down.test\r\n\r\n"));
 					Assert.StartsWith("HTTP/1.1 404 ", Get("/other.agent"));
 					Assert.StartsWith("HTTP/1.1 200 ", Get("/simple.agent"));
 				}

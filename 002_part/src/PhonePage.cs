@@ -48,7 +48,7 @@ public class PhonePage : RequestAgent
             HTMLFormWriter hfw=new HTMLFormWriter(request);
             // The form posts back to this agent's own service name, so the action must change
             // along with service_name.
-            hfw.writeHeader("/phone.agent");
+            hfw.writeHeader(getString("service_name"));
             hfw.writeField("Name", "name", 40);
             hfw.writeSubmitButton("Find", "opcode", "Find a number in the phone directory.");
             hfw.writeSpace();

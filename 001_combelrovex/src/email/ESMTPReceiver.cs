@@ -43,7 +43,7 @@ namespace com.belrovex.email
 				}
 				isConnected = true;
 				
-                sendingHost = ((System.Net.IPEndPoint)value.LocalEndPoint).Address;
+                sendingHost = ((System.Net.IPEndPoint)value.RemoteEndPoint).Address;
 				
 				Priority = System.Threading.ThreadPriority.BelowNormal;
 				Start();
@@ -356,7 +356,7 @@ namespace com.belrovex.email
 				reply.Append(" ");
 			}
 
-            reply.Append(localHostName + " Hello " + System.Net.Dns.GetHostName() + " [" + System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName()).AddressList[0] + "], pleased to meet you");
+            reply.Append(localHostName + " Hello " + name + " [" + peer + "], pleased to meet you");
 			
 			for (int i = 0; i < extendedCommands.Count - 1; i++)
 			{
@@ -415,7 +415,7 @@ namespace com.belrovex.email
 			}
 			
 			seenHelo = true;
-			return "250 " + localHostName + " Hello " + System.Net.Dns.GetHostName() + " [" + System.Net.Dns.GetHostByName(System.Net.Dns.GetHostName()).AddressList[0] + "], pleased to meet you";
+			return "250 " + localHostName + " Hello " + name + " [" + peer + "], pleased to meet you";
 		}
 		
 		
@@ -804,8 +804,8 @@ namespace com.belrovex.email
 		{
 			
 			System.DateTime now = System.DateTime.Now;
-            System.String time = now.ToString("ddd, d MMM yyyy HH:mm:ss z");
-            System.String hostName = sendingHost == null ? "UNKNOWN HOST" : System.Net.Dns.GetHostName();
+            System.String time = now.ToString("ddd, d MMM yyyy HH:mm:ss ", System.Globalization.CultureInfo.InvariantCulture) + now.ToString("zzz").Replace(":", "");
+            System.String hostName = sendingHost == null ? "UNKNOWN HOST" : sendingHost.ToString();
 			
 			System.String received = "Received: from " + hostName + " by " + localHostName + " with ESMTP; " + time;
 			
@@ -971,6 +971,7 @@ namespace com.belrovex.email
 				else
 				{
 					loop = false;
+					close();
 				}
 			}
 			
@@ -1011,7 +1012,7 @@ namespace com.belrovex.email
                 }
                 return line;
             }
-            return "";
+            return null;
         }
 
         /// <summary> Writes a line out to the receiver.  In order to end the line,
@@ -1020,11 +1021,16 @@ namespace com.belrovex.email
         /// is not necessary.</PARAM>
         protected internal virtual void write(System.String string_Renamed)
         {
-            // Exit if we are no longer connected
-            if (isConnected)
+            // Locked like close(), so a disconnect() from another thread neither mixes its
+            // reply into one being written nor closes the stream under it.
+            lock (this)
             {
-                out_Renamed.Write(string_Renamed + kCRLF);
-                out_Renamed.Flush();
+                // Exit if we are no longer connected
+                if (isConnected)
+                {
+                    out_Renamed.Write(string_Renamed + kCRLF);
+                    out_Renamed.Flush();
+                }
             }
         }
 		/// <summary> Called when you want to close out the whole thread because one of the streams

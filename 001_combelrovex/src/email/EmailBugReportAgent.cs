@@ -94,6 +94,7 @@ namespace com.belrovex.email
 		
 		// BugReportInterface Implementation /////////////////////////////////////////////////////////
 		
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public virtual void  submitBugReport(string author,string description)
 		{
 			string now = DateTimeStr;
@@ -109,6 +110,11 @@ namespace com.belrovex.email
 			history.Add(b.ToString());
 		}
 		
+		/// <summary>
+		/// Synchronized with submitBugReport, so a report that arrives while the digest is built
+		/// and handed on waits, and is kept for the next one.
+		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
 		public virtual void  resetHistory()
 		{
 			System.DateTime now = System.DateTime.Now;

@@ -31,19 +31,20 @@ namespace com.belrovex.email
 			{
 				// Angle brackets are reduced first, keeping only the text inside, so "Bob (work)
 				// <bob@x>" gives "bob@x". Parenthesised and square-bracketed parts are then cut
-				// out, so "bob@x (Bob)" gives "bob@x".
+				// out, so "bob@x (Bob)" gives "bob@x". Each closing bracket is looked for after its
+				// opening one, so a stray closing bracket before it stays as it is.
 				string name = stok.NextToken();
 				
 				// remove any extraneous info, like personal name information
 				
-				while (name.IndexOf("<") != - 1 && name.IndexOf(">") != - 1)
-					name = name.Substring(name.IndexOf("<") + 1, (name.IndexOf(">")) - (name.IndexOf("<") + 1)).Trim();
+				while (name.IndexOf("<") != - 1 && name.IndexOf(">", name.IndexOf("<")) != - 1)
+					name = name.Substring(name.IndexOf("<") + 1, (name.IndexOf(">", name.IndexOf("<"))) - (name.IndexOf("<") + 1)).Trim();
 				
-				while (name.IndexOf("(") != - 1 && name.IndexOf(")") != - 1)
-					name = name.Substring(0, name.IndexOf("(")).Trim() + name.Substring(name.IndexOf(")") + 1).Trim();
+				while (name.IndexOf("(") != - 1 && name.IndexOf(")", name.IndexOf("(")) != - 1)
+					name = name.Substring(0, name.IndexOf("(")).Trim() + name.Substring(name.IndexOf(")", name.IndexOf("(")) + 1).Trim();
 				
-				while (name.IndexOf("[") != - 1 && name.IndexOf("]") != - 1)
-					name = name.Substring(0, name.IndexOf("[")).Trim() + name.Substring(name.IndexOf("]") + 1).Trim();
+				while (name.IndexOf("[") != - 1 && name.IndexOf("]", name.IndexOf("[")) != - 1)
+					name = name.Substring(0, name.IndexOf("[")).Trim() + name.Substring(name.IndexOf("]", name.IndexOf("[")) + 1).Trim();
 				
 				// we should have an email address now
 				
@@ -76,14 +77,14 @@ namespace com.belrovex.email
 			
 			// remove any extraneous info, like personal name information
 				
-			while (name.IndexOf("<") != - 1 && name.IndexOf(">") != - 1)
-				name = name.Substring(name.IndexOf("<") + 1, (name.IndexOf(">")) - (name.IndexOf("<") + 1)).Trim();
+			while (name.IndexOf("<") != - 1 && name.IndexOf(">", name.IndexOf("<")) != - 1)
+				name = name.Substring(name.IndexOf("<") + 1, (name.IndexOf(">", name.IndexOf("<"))) - (name.IndexOf("<") + 1)).Trim();
 				
-			while (name.IndexOf("(") != - 1 && name.IndexOf(")") != - 1)
-				name = name.Substring(0, name.IndexOf("(")).Trim() + name.Substring(name.IndexOf(")") + 1).Trim();
+			while (name.IndexOf("(") != - 1 && name.IndexOf(")", name.IndexOf("(")) != - 1)
+				name = name.Substring(0, name.IndexOf("(")).Trim() + name.Substring(name.IndexOf(")", name.IndexOf("(")) + 1).Trim();
 				
-			while (name.IndexOf("[") != - 1 && name.IndexOf("]") != - 1)
-				name = name.Substring(0, name.IndexOf("[")).Trim() + name.Substring(name.IndexOf("]") + 1).Trim();
+			while (name.IndexOf("[") != - 1 && name.IndexOf("]", name.IndexOf("[")) != - 1)
+				name = name.Substring(0, name.IndexOf("[")).Trim() + name.Substring(name.IndexOf("]", name.IndexOf("[")) + 1).Trim();
 				
 			// remove white space
 			name = removeWhiteSpace(name);

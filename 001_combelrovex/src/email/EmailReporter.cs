@@ -79,7 +79,13 @@ namespace com.belrovex.email
 				b.Append(title);
 				b.Append("\n\n");
 				
-				b.Append(history.ToString());
+				lock (synchObject)
+				{
+					b.Append(history.ToString());
+					// Taken and cleared together, so what is logged from here on goes into a
+					// fresh buffer for the next wakeup.
+					history = null;
+				}
 				
 				System.Collections.IEnumerator rit = recipients.GetEnumerator();
 				while (rit.MoveNext())
@@ -96,9 +102,6 @@ namespace com.belrovex.email
 					SendEmailInterface ess = (SendEmailInterface) this.getServiceImpl(this.getString("send_email_service_name"));
 					ess.sendEmailMessage(m);
 				}
-				
-				// The next log() call starts a fresh buffer.
-				history = null;
 			}
 		}
 		private void  log(string message)
@@ -245,7 +248,7 @@ namespace com.belrovex.email
 			}
 		}
 		/// <summary>
-		/// An empty array used only as the lock for history appends.
+		/// An empty array used only as the lock for history appends and for taking the history.
 		/// </summary>
 		protected internal object synchObject = new sbyte[0];
 		

@@ -143,8 +143,9 @@ namespace com.belrovex.email
 		public static string formatDouble(double value_Renamed, int places, bool fixed_Renamed)
 		{
 			// Whole values print with no point (5.0 gives "5"), which the fixed branch below
-			// handles. Exponent forms such as "1E-05" are returned unchanged.
-			string ret = value_Renamed.ToString();
+			// handles. Exponent forms such as "1E-05" are returned unchanged. The digits are
+			// read in the invariant culture, whose decimal separator is the point looked for.
+			string ret = value_Renamed.ToString(System.Globalization.CultureInfo.InvariantCulture);
 			if (ret.IndexOf("E") != - 1)
 				return ret;
 			
@@ -268,7 +269,8 @@ namespace com.belrovex.email
 		}
 		
 		/// <summary>
-		/// Trims, then repeatedly removes a matching outer (), &lt;&gt; or "" pair. The scan
+		/// Trims, then repeatedly removes a matching outer (), &lt;&gt; or "" pair of two
+		/// characters, so a lone quote stays. The scan
 		/// restarts after each removal (i = -1), so "&lt;(\"a\")&gt;" gives "a". Null or empty
 		/// input gives "".
 		/// </summary>
@@ -285,7 +287,7 @@ namespace com.belrovex.email
 			char[][] triples = new char[][]{new char[]{'(', ')'}, new char[]{'<', '>'}, new char[]{'"', '"'}};
 			for (int i = 0; i < triples.Length; i++)
 			{
-				if (s[0] == triples[i][0] && s[length - 1] == triples[i][1])
+				if (length > 1 && s[0] == triples[i][0] && s[length - 1] == triples[i][1])
 				{
 					s = s.Substring(1, (length - 1) - 1);
 					s = s.Trim();

@@ -42,9 +42,9 @@ namespace com.belrovex.email
 				}
 			}
 			
-			messages.Add(m);
 			lock (vectorSync)
 			{
+				messages.Add(m);
 				// Wakes Run if it is blocked waiting on an empty queue.
 				Monitor.PulseAll(vectorSync);
 			}
@@ -96,6 +96,7 @@ namespace com.belrovex.email
 							if (!sender.sendHelo())
 							{
 								print("cannot communicate with server.");
+								socket.Close();
 							}
 							else
 							{
@@ -132,18 +133,32 @@ namespace com.belrovex.email
 									
 									// first make sure we have headers to send...
 									
-									if (m.getHeaderInfo("From").Equals("") || m.getHeaderInfo("To").Equals(""))
+									try
 									{
-										print("No headers found in message: "+m);
+										if (m.getHeaderInfo("From").Equals("") || m.getHeaderInfo("To").Equals(""))
+										{
+											print("No headers found in message: "+m);
+										}
+										else if (!sender.sendMessage(m))
+										{
+											print("error sending message.");
+											communicating = false;
+										}
+										else
+										{
+											print("Message number: "+msgCount+", successfully sent");
+											if (!sender.sendRset())
+											{
+												print("error reseting smtp state.");
+												communicating = false;
+											}
+										}
 									}
-									else if (!sender.sendMessage(m))
+									catch (ESMTPException ee)
 									{
-										print("error sending message.");
-										communicating = false;
-									}
-									else
-									{
-										print("Message number: "+msgCount+", successfully sent");
+										// A refused sender or recipient drops only this message; the
+										// transaction is reset for the next one.
+										print("Message number: "+msgCount+" refused: "+ee);
 										if (!sender.sendRset())
 										{
 											print("error reseting smtp state.");

@@ -77,9 +77,11 @@ namespace com.belrovex.email {
 				}
 			}
 			
-			messageQueue.Add(m);
 			lock (vectorSync)
 			{
+				// Added under the lock, so the worker's copy-and-clear of the queue cannot
+				// drop it.
+				messageQueue.Add(m);
 				// Wakes Run if it is waiting for an empty queue to fill.
 				Monitor.PulseAll(vectorSync);
 			}
@@ -265,6 +267,13 @@ namespace com.belrovex.email {
 													}
 												}
 											}
+											else
+											{
+												// No new session: the rest of the batch goes back to the queue
+												// instead of to the closed one.
+												while (iter.MoveNext())
+													sendEmailMessage((IMessage) iter.Current);
+											}
 										} //end catch
 										
 										// The failed message and every one not yet tried go back
@@ -293,7 +302,8 @@ namespace com.belrovex.email {
 								
 								try
 								{
-									s.Close();
+									if (s != null)
+										s.Close();
 									// Cleared so the close after the outer try does not close it
 									// again.
 									s=null;

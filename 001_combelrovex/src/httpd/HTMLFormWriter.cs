@@ -91,7 +91,7 @@ namespace com.belrovex.httpd
 		/// @since 1.0.8 </param>
 		public virtual void writeButton(string submitURL, string title, string opcode, Props userProps)
 		{
-			string hashString = Convert.ToString(userProps.getString("password").GetHashCode());
+			string hashString = passwordHash(userProps.getString("password"));
 
 			println("<FORM method=POST action=" + submitURL + ">");
 			println("<TABLE WIDTH=100%>");
@@ -245,11 +245,11 @@ namespace com.belrovex.httpd
 		/// Write in a user name and a password.  These would then be relayed back to the seeker during a seek.
 		/// </summary>
 		/// <param name="name"> A username. </param>
-		/// <param name="password"> A password; only its hash code is written. </param>
+		/// <param name="password"> A password; only its SHA-256 hash is written. </param>
 		public virtual void writeLoginFields(string name, string password)
 		{
 			writeHiddenField("login_user", name);
-			writeHiddenField("login_hash", Convert.ToString(password.GetHashCode()));
+			writeHiddenField("login_hash", passwordHash(password));
 		}
 
 		/// <summary>
@@ -454,6 +454,17 @@ namespace com.belrovex.httpd
 			println("<TD>" + description + "</TD>\n</TR>");
 		}
 
+
+		/// <summary>
+		/// The lowercase hex SHA-256 digest of the password's UTF-8 bytes, sent as login_hash.
+		/// </summary>
+		protected internal static string passwordHash(string password)
+		{
+			using (System.Security.Cryptography.SHA256 sha = System.Security.Cryptography.SHA256.Create())
+			{
+				return BitConverter.ToString(sha.ComputeHash(Encoding.UTF8.GetBytes(password))).Replace("-", "").ToLower();
+			}
+		}
 
 		protected internal virtual string encode(string in_Renamed)
 		{

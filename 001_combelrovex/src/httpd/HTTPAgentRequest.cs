@@ -154,7 +154,7 @@ namespace com.belrovex.httpd
                         // The value runs from the colon to the next "\n", and Trim drops a
                         // trailing "\r". A missing colon or newline makes Substring or IndexOf
                         // throw ArgumentOutOfRangeException, which is an ArgumentException, so -1
-                        // is returned.
+                        // is returned, as it is for a value out of the int range.
                         int val_Renamed = System.Int32.Parse(request.Substring(pos + 1, (request.IndexOf("\n", pos)) - (pos + 1)).Trim());
                         _contentLength = val_Renamed;
                     }
@@ -162,6 +162,9 @@ namespace com.belrovex.httpd
                     {
                     }
                     catch (System.ArgumentException)
+                    {
+                    }
+                    catch (System.OverflowException)
                     {
                     }
                 }
@@ -405,9 +408,11 @@ namespace com.belrovex.httpd
             System.String headers = "";
             System.String request = p.getString("request");
             // A missing "\n\n" makes Substring throw on pos -1. The code then falls back to
-            // "\r\n\r\n", and then to the whole request. Unlike RequestHeaders, a "\n\n" anywhere
-            // wins over an earlier "\r\n\r\n".
+            // "\r\n\r\n", and then to the whole request. As in RequestHeaders, an earlier
+            // "\r\n\r\n" wins over a "\n\n" in the body.
             int pos = request.IndexOf("\n\n");
+            if (((request.IndexOf("\r\n\r\n") != - 1)) && request.IndexOf("\r\n\r\n") < pos)
+                pos = request.IndexOf("\r\n\r\n");
             try
             {
                 headers = request.Substring(0, (pos) - (0));
@@ -660,20 +665,23 @@ namespace com.belrovex.httpd
             }
             if (u_agent.IndexOf("MSIE") >= 0)
             {
-                // 5 skips "MSIE" and the following space. The version runs to the next ';', which
-                // must exist or Substring throws. Example: "Mozilla/4.0 (compatible; MSIE 6.0;
-                // Windows NT 5.1)" gives "6.0".
+                // 5 skips "MSIE" and the following space. The version runs to the next ';', or to
+                // the end. Example: "Mozilla/4.0 (compatible; MSIE 6.0; Windows NT 5.1)" gives "6.0".
                 int start = u_agent.IndexOf("MSIE") + 5;
                 int end = u_agent.IndexOf(';', start);
+                if (end == - 1)
+                    end = u_agent.Length;
                 setProperty("msie_version", u_agent.Substring(start, (end) - (start)));
                 setBoolean("msie_browser", true);
             }
             if (u_agent.StartsWith("Mozilla") && u_agent.IndexOf("compatible") == - 1)
             {
-                // The version is the text between the first '/' and the next space, which must
-                // exist. For example, "Mozilla/5.0 (X11; Linux)" gives "5.0".
+                // The version is the text between the first '/' and the next space, or the end.
+                // For example, "Mozilla/5.0 (X11; Linux)" gives "5.0".
                 int start = u_agent.IndexOf('/') + 1;
                 int end = u_agent.IndexOf(' ', start);
+                if (end == - 1)
+                    end = u_agent.Length;
                 setProperty("mozilla_version", u_agent.Substring(start, (end) - (start)));
                 setBoolean("mozilla_browser", true);
             }
@@ -998,8 +1006,7 @@ namespace com.belrovex.httpd
         private System.String createResponseHeaders()
         {
             // Header block for responses the caller did not start with a status line. Content-Type
-            // defaults to text/html, and Date is local time with a numeric offset such as
-            // "+01:00".
+            // defaults to text/html, and Date is the current time in the GMT form of RFC 1123.
             System.String CRLF = "\r\n";
             System.Text.StringBuilder response_headers = new System.Text.StringBuilder();
             bool set_keep_alive = false;
@@ -1021,7 +1028,7 @@ namespace com.belrovex.httpd
                     response_headers.Append("Set-Cookie: " + myCookies[i] + CRLF);
                 }
             }
-            response_headers.Append("Date: " + System.DateTime.Now.ToString("ddd, dd MMM yyyy HH:mm:ss zzz") + CRLF);
+            response_headers.Append("Date: " + System.DateTime.UtcNow.ToString("r") + CRLF);
             // Keep-alive is offered only when buffering, the only mode in which close() adds
             // Content-Length. It also needs both properties and a "connection" value of exactly
             // "keep-alive" followed by a newline.

@@ -131,9 +131,16 @@ namespace com.belrovex.httpd
 				bool writable = true;
 				if (fileToPut.Exists)
 				{
-					using (System.IO.FileStream probe = fileToPut.OpenWrite())
+					try
 					{
-						writable = probe.CanWrite;
+						using (System.IO.FileStream probe = fileToPut.OpenWrite())
+						{
+							writable = probe.CanWrite;
+						}
+					}
+					catch (System.Exception)
+					{
+						writable = false;
 					}
 				}
 				if (!writable)
@@ -194,8 +201,9 @@ namespace com.belrovex.httpd
 						for (int i = 0; i < contentLength; i++)
 						{
 							int read = httpRequest.ClientInputStream.ReadByte();
+							// A body cut short is an error, not a created file.
 							if (read == - 1)
-								break;
+								throw new System.IO.EndOfStreamException("Body ended after " + i + " of " + contentLength + " bytes");
 							fileOut.WriteByte((System.Byte) read);
 						}
 						fileOut.Flush();

@@ -129,11 +129,11 @@ namespace com.belrovex.httpd
 				System.String redirect = null;
                 if (redirects.containsKey("*http://" + host))
 				{
-                    redirect = redirects.getRedirect("*http://" + host) + path;
+                    redirect = withPath(redirects.getRedirect("*http://" + host), path);
 				}
 				else if (redirects.containsKey("*https://" + host))
 				{
-					redirect = redirects.getRedirect("*https://" + host) + path;
+					redirect = withPath(redirects.getRedirect("*https://" + host), path);
 				}
 				else if (redirects.containsKey("http://" + host + path))
 				{
@@ -149,11 +149,11 @@ namespace com.belrovex.httpd
 					host = host + ":" + getString("default_port");
                     if (redirects.containsKey("*http://" + host))
 					{
-                        redirect = redirects.getRedirect("*http://" + host) + path;
+                        redirect = withPath(redirects.getRedirect("*http://" + host), path);
 					}
 					else if (redirects.containsKey("*https://" + host))
 					{
-						redirect = redirects.getRedirect("*https://" + host) + path;
+						redirect = withPath(redirects.getRedirect("*https://" + host), path);
 					}
 					else if (redirects.containsKey("http://" + host + path))
 					{
@@ -199,6 +199,14 @@ namespace com.belrovex.httpd
 			}
 		}
 		
+		/// <summary>
+		/// The whole-host target with the request path added, or null when no target is up.
+		/// </summary>
+		private static System.String withPath(System.String redirect, System.String path)
+		{
+			return redirect == null ? null : redirect + path;
+		}
+
 		private void  print400Error(System.IO.Stream socketOut)
 		{
 			try
@@ -274,7 +282,12 @@ namespace com.belrovex.httpd
 		{
 			try
 			{
-				System.Threading.Thread.Sleep(getInteger("initial_wait_time"));
+				lock (syncObject)
+				{
+					// Waits on syncObject, so the pulse in stop() ends the wait.
+					if (!stopRunning)
+						System.Threading.Monitor.Wait(syncObject, getInteger("initial_wait_time"));
+				}
 				while (!stopRunning)
 				{
 					if (getBoolean("check_hosts"))
@@ -283,7 +296,11 @@ namespace com.belrovex.httpd
 					}
 					try
 					{
-                        System.Threading.Thread.Sleep(getInteger("check_interval"));
+                        lock (syncObject)
+                        {
+                            if (!stopRunning)
+                                System.Threading.Monitor.Wait(syncObject, getInteger("check_interval"));
+                        }
 					}
 					catch (System.ArgumentException)
 					{
@@ -341,7 +358,12 @@ namespace com.belrovex.httpd
 							object redirect = hash[keys.Current];
                             if ( redirect is System.Collections.ArrayList )
                             {
-                                System.Collections.ArrayList redirects = (System.Collections.ArrayList)redirect;
+                                System.Collections.ArrayList redirects;
+                                // Copied under the lock that getRedirect holds while it rotates the list.
+                                lock (redirect)
+                                {
+                                    redirects = new System.Collections.ArrayList((System.Collections.ArrayList)redirect);
+                                }
 								for (int i = 0; i < redirects.Count; i++)
 								{
 									check((System.String) redirects[i]);

@@ -100,12 +100,14 @@ namespace com.belrovex.httpd
 				try
 				{
 					out_stream.Write(this.ToString());
+					// The body bytes go to the underlying stream as they are, after the text.
+					out_stream.Flush();
 					int count = 0;
 					while (count < requestDataLength)
 					{
 						int readByte = dataSource.ReadByte();
 						count++;
-						out_stream.Write((char) readByte);
+						out_stream.BaseStream.WriteByte((byte) readByte);
 					}
 					out_stream.Flush();
 					retVal = true;

@@ -55,6 +55,7 @@ namespace com.belrovex.om
 			catch (System.IO.IOException ioe)
 			{
 				error("Exception caught while creating ObjectStore for file: " + rootfile + ".", ioe);
+				throw;
 			}
 			
 			props = new Hashtable();
@@ -125,17 +126,17 @@ namespace com.belrovex.om
 		}
 		
 		/// <summary>
-		/// Values not yet loaded are read from their blocks while copying.
+		/// Copies the entries of ipc into this container, each written to its block.
 		/// </summary>
 		public virtual void  copy(IPropsContainer ipc)
 		{
 			string name;
 			System.Collections.IEnumerator e;
-			e = props.Keys.GetEnumerator();
+			e = ipc.enumerateProps();
 			while (e.MoveNext())
 			{
 				name = e.Current.ToString();
-				ipc.setProperty(name, getProperty(name));
+				setProperty(name, ipc.getProperty(name));
 			}
 		}
 		

@@ -52,7 +52,8 @@ namespace com.belrovex.om
 		/// <summary>
 		/// Moves the object stored under oldID to newID, across type tables when the types differ.
 		/// A Props object also has its "type" and "id" properties rewritten, because listObjects
-		/// builds IDs from the "id" property. Any exception is logged and returns false.
+		/// builds IDs from the "id" property. An unknown type or ID, or any exception, is logged
+		/// and returns false.
 		/// </summary>
 		public virtual bool changeObjectID(ObjectID oldID, ObjectID newID)
 		{
@@ -63,6 +64,10 @@ namespace com.belrovex.om
 				if (typesHashTable == null)
 				{
 					warning("changeObjectID: Unknown type \"" + oldID.Type + "\".");
+				}
+				else if (typesHashTable[oldID.ID] == null)
+				{
+					warning("changeObjectID: Unknown ID \"" + oldID.ID + "\".");
 				}
 				else
 				{
@@ -94,8 +99,8 @@ namespace com.belrovex.om
 						p.setProperty("type", newID.Type);
 						p.setProperty("id", newID.ID);
 					}
+					success = true;
 				}
-				success = true;
 			}
 			catch (System.Exception e)
 			{

@@ -38,7 +38,7 @@ namespace com.belrovex.om
 
         public override bool Equals(Object ob)
         {
-            return this.ToString().Equals(ob.ToString());
+            return ob != null && this.ToString().Equals(ob.ToString());
         }
 
         public override int GetHashCode()

@@ -76,7 +76,7 @@ namespace com.belrovex.props
             }
             else
                 throw new ArgumentException("Cannot compare non-Props arguments: " +
-                    o1.GetType().FullName + ", " + o2.GetType().FullName);
+                    o1?.GetType().FullName + ", " + o2?.GetType().FullName);
 
             return compareVal;
         }
@@ -96,7 +96,7 @@ namespace com.belrovex.props
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return key == null ? 0 : key.GetHashCode();
         }
     }
 }

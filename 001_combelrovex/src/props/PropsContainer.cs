@@ -19,8 +19,8 @@ namespace com.belrovex.props
 		
 		/// <summary>
 		/// A key "a:b" reads "b" from the container stored under "a". Only the first colon splits
-		/// here, and the nested container handles the rest. When nothing is stored under "a", "a:b"
-		/// is looked up as a plain key.
+		/// here, and the nested container handles the rest. When "a" holds no container, "a:b" is
+		/// looked up as a plain key.
 		/// </summary>
 		public override object getProperty(string key)
 		{
@@ -37,10 +37,7 @@ namespace com.belrovex.props
 				}
 				else
 				{
-					if (o == null)
-					{
-						o = props[key];
-					}
+					o = props[key];
 				}
 			}
 			else
@@ -65,12 +62,9 @@ namespace com.belrovex.props
 				}
 				else
 				{
-					if (o == null)
-					{
-						object o2 = props[key];
-                        props.Remove(key);
-						ret = !(o2 == null);
-					}
+					object o2 = props[key];
+					props.Remove(key);
+					ret = !(o2 == null);
 				}
 			}
 			else
@@ -84,8 +78,8 @@ namespace com.belrovex.props
 		
 		/// <summary>
 		/// Setting null removes the key instead of storing null. With a colon, the value goes to
-		/// the nested container under the prefix, or is stored under the full key when nothing is
-		/// stored under the prefix.
+		/// the nested container under the prefix, or is stored under the full key when the prefix
+		/// holds no container.
 		/// </summary>
 		public override void setProperty(string key, object value_Renamed)
 		{
@@ -101,17 +95,13 @@ namespace com.belrovex.props
 				}
 				else
 				{
-					if (o == null)
+					if (value_Renamed == null)
 					{
-						if (value_Renamed == null)
-						{
-							removeProperty(key);
-						}
-						else
-						{
-
-							props[key] = value_Renamed;
-						}
+						removeProperty(key);
+					}
+					else
+					{
+						props[key] = value_Renamed;
 					}
 				}
 			}
@@ -128,17 +118,18 @@ namespace com.belrovex.props
 		}
 		
 		/// <summary>
-		/// Copies top-level entries only; a nested container is passed on as the same object.
+		/// Copies the top-level entries of ipc into this container; a nested container is taken
+		/// as the same object.
 		/// </summary>
 		public override void copy(IPropsContainer ipc)
 		{
 			string name;
 			System.Collections.IEnumerator e;
-			e = props.Keys.GetEnumerator();
+			e = ipc.enumerateProps();
 			while (e.MoveNext())
 			{
 				name = e.Current.ToString();
-				ipc.setProperty(name, props[name]);
+				setProperty(name, ipc.getProperty(name));
 			}
 		}
 		
